@@ -109,6 +109,18 @@ namespace FileExchangeService2015 {
         }
 
         /// <summary>
+        /// True when the file cannot be opened exclusively, because another process holds it open.
+        /// </summary>
+        public static bool IsLocked(this System.IO.FileInfo file) {
+            try {
+                using (file.Open(System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None)) { }
+            } catch (System.IO.IOException) {
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>
         /// Convert a TimeSpan to a Facebook-style relative date.
         /// </summary>
         public static string ToRelativeTimeSpan(this TimeSpan ts) {

@@ -11,7 +11,7 @@ namespace FileExchangeService2015.Controls
     /// </summary>
     public partial class ActiveSendSetting : UserControl
     {
-        public TransferSetting Settings { get; internal set; }
+        public FES.TransferSetting Settings { get; internal set; }
 
         /// <summary>
         /// With several instances stacked, the left and bottom lines separate them. The default
@@ -65,7 +65,7 @@ namespace FileExchangeService2015.Controls
             lblStatus.Text = File.Name + ": " + Status;
         }
 
-        public void RefreshContent(TransferSetting settings, int secondsTillNextSweep)
+        public void RefreshContent(FES.TransferSetting settings, int secondsTillNextSweep)
         {
             // May be called from a worker. Invoke blocks that worker until the labels are updated.
             if (this.Dispatcher.CheckAccess()) // called on UI thread
