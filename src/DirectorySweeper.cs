@@ -253,13 +253,11 @@ namespace FileExchangeService2015
         private string getNextFileName(string fileName)
         {
             string ext = System.IO.Path.GetExtension(fileName);
+            string fileBase = fileName.Substring(0, fileName.Length - ext.Length);
             int i = 0;
             while (System.IO.File.Exists(fileName))
             {
-                if (i == 0)
-                    fileName = fileName.Replace(ext, "(" + (++i) + ")" + ext);
-                else
-                    fileName = fileName.Replace("(" + i + ")" + ext, "(" + (++i) + ")" + ext);
+                fileName = fileBase + "(" + (++i) + ")" + ext;
             }
             return fileName;
         }

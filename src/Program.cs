@@ -39,6 +39,12 @@ namespace FileExchangeService2015 {
                     case "/g":
                         RunInSTAMode(new ThreadStart(ShowGUI));
                         break;
+                    case "-config":                 //This instance shows the configuration, and offers to install, start or restart the service on close
+                    case "/config":
+                    case "-c":
+                    case "/c":
+                        RunInSTAMode(new ThreadStart(ShowConfig));
+                        break;
                     case "-install":                //This instance of the service installs and runs as Windows service
                     case "/install":
                     case "-i":
@@ -124,12 +130,13 @@ namespace FileExchangeService2015 {
         /// Convert a TimeSpan to a Facebook-style relative date.
         /// </summary>
         public static string ToRelativeTimeSpan(this TimeSpan ts) {
+            // The sign is taken first; the parts below are read from the span's length.
             string suffix = (ts.TotalSeconds < 0.0) ? "-" : "";
             double delta = Math.Abs(ts.TotalSeconds);
+            ts = ts.Duration();
 
             if (delta < 60) {
-                // Under a minute, exactly one second is the only case that reads "ago".
-                return suffix + (ts.Seconds == 1 ? "1 second ago" : ts.Seconds + " seconds");
+                return suffix + (ts.Seconds == 1 ? "1 second" : ts.Seconds + " seconds");
             } else if (delta < 2 * 60) {
                 return suffix + "1 minute";
             } else if (delta < 45 * 60) {

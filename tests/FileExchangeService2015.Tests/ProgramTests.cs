@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Xunit;
 
@@ -5,6 +6,24 @@ namespace FileExchangeService2015.Tests
 {
     public class ProgramTests
     {
+        [Fact]
+        public void RelativeTimeSpanNamesEachBand()
+        {
+            Assert.Equal("1 second", TimeSpan.FromSeconds(1).ToRelativeTimeSpan());
+            Assert.Equal("5 seconds", TimeSpan.FromSeconds(5).ToRelativeTimeSpan());
+            Assert.Equal("1 minute", TimeSpan.FromSeconds(90).ToRelativeTimeSpan());
+            Assert.Equal("10 minutes", TimeSpan.FromMinutes(10).ToRelativeTimeSpan());
+            Assert.Equal("1 hour", TimeSpan.FromMinutes(60).ToRelativeTimeSpan());
+            Assert.Equal("5 hours", TimeSpan.FromHours(5).ToRelativeTimeSpan());
+            Assert.Equal("24 hours", TimeSpan.FromHours(30).ToRelativeTimeSpan());
+            Assert.Equal("3 days", TimeSpan.FromDays(3).ToRelativeTimeSpan());
+            Assert.Equal("2 months", TimeSpan.FromDays(75).ToRelativeTimeSpan());
+            Assert.Equal("2 years", TimeSpan.FromDays(800).ToRelativeTimeSpan());
+
+            Assert.Equal("-5 seconds", TimeSpan.FromSeconds(-5).ToRelativeTimeSpan());
+            Assert.Equal("-2 months", TimeSpan.FromDays(-75).ToRelativeTimeSpan());
+        }
+
         [Fact]
         public void IsLockedWhileAnotherHandleHoldsTheFile()
         {
