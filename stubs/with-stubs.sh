@@ -26,7 +26,7 @@ export UPDATE_FOLDER UPDATE_KEY
 UPDATE_FOLDER=$(mktemp -d)
 UPDATE_KEY=stub-update-key
 
-dotnet build "$here/Stubs.csproj" -nologo -v q -o "$here/bin/out" >/dev/null
+dotnet build "$here/Stubs.csproj" -nologo -v q -o "$here/bin/out"
 dotnet "$here/bin/out/Stubs.dll" --cert "$here/certs/stub.crt" --key "$here/certs/stub.key" \
   --data "$here/exchange-data.tsv" --updates "$UPDATE_FOLDER" --updatekey "$UPDATE_KEY" &
 stub=$!
