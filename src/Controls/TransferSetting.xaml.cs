@@ -194,7 +194,7 @@ namespace FileExchangeService2015.Controls
 
         /// <summary>
         /// The save callback may arrive off the UI thread, so doit runs this method again on the
-        /// dispatcher. On error, Data is left unchanged.
+        /// dispatcher. On error, Data is left unchanged and the user is told.
         /// </summary>
         private void TransferSettingsSaved(FES.TransferSetting setting, Exception error)
         {
@@ -210,6 +210,14 @@ namespace FileExchangeService2015.Controls
                 {
                     // Keeps the Id of the stored setting on the edited object.
                     this.Data.Id = setting.Id;
+                }
+                else
+                {
+                    System.Windows.Forms.MessageBox.Show(
+                        "The setting could not be saved!\r\n\r\n" + error.Message,
+                        "Not saved!",
+                        System.Windows.Forms.MessageBoxButtons.OK,
+                        System.Windows.Forms.MessageBoxIcon.Error);
                 }
             }
         }
@@ -263,6 +271,8 @@ namespace FileExchangeService2015.Controls
                 // path.
                 this.txtPath.Text = path;
             }
+
+            dlg.Dispose();
         }
     }
 }

@@ -14,13 +14,15 @@ namespace FileExchangeService2015.Controls
         // ================================ EVENTS ================================ //
         public event EventHandler ValidationChanged;
         // ============================= DEPENDENCY PROPERTIES ============================= //
-        public static readonly DependencyProperty ValidationRequiredProperty = DependencyProperty.Register("ValidationRequired", typeof(bool), typeof(pCheckBox));
+        // Both callbacks run however the value is set (code, binding, style or markup), so each
+        // change refreshes the layout.
+        public static readonly DependencyProperty ValidationRequiredProperty = DependencyProperty.Register("ValidationRequired", typeof(bool), typeof(pCheckBox), new PropertyMetadata(false, OnValidationRequiredChanged));
         /// <summary>
         /// Validated only gates the "Verify" border and the red highlight while ValidationRequired
         /// is true; once required, the user must either toggle the box or click the border before
         /// it clears.
         /// </summary>
-        public static readonly DependencyProperty ValidatedProperty = DependencyProperty.Register("Validated", typeof(bool), typeof(pCheckBox));
+        public static readonly DependencyProperty ValidatedProperty = DependencyProperty.Register("Validated", typeof(bool), typeof(pCheckBox), new PropertyMetadata(false, OnValidatedChanged));
         public static readonly DependencyProperty InnerBorderBrushProperty = DependencyProperty.Register("InnerBorderBrush", typeof(Brush), typeof(pCheckBox));
         // ============================= PUBLIC PROPERTIES ============================= //
         // ========================= IS CHECKED ========================= //
@@ -33,13 +35,14 @@ namespace FileExchangeService2015.Controls
         // ========================= VALIDATED ========================= //
         public bool Validated {
             get { return (bool)GetValue(ValidatedProperty); }
-            set {
-                SetValue(ValidatedProperty, value);
-                // Raised on every set, even when the value is unchanged, but only while validation
-                // is required; the EventArgs passed is null, so handlers must not read it.
-                if(ValidationRequired && ValidationChanged != null) ValidationChanged(this, null);
-                RefreshLayout(); 
-            }
+            set { SetValue(ValidatedProperty, value); }
+        }
+        private static void OnValidatedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
+            pCheckBox box = (pCheckBox)d;
+            // Raised on every change, but only while validation is required; the EventArgs passed
+            // is null, so handlers must not read it.
+            if(box.ValidationRequired && box.ValidationChanged != null) box.ValidationChanged(box, null);
+            box.RefreshLayout();
         }
         // ========================= CONTENT OKAY ========================= //
         public bool IsContentOkay {
@@ -69,14 +72,15 @@ namespace FileExchangeService2015.Controls
         // ========================= VALIDATIONREQUIRED ========================= //
         public bool ValidationRequired {
             get { return (bool)GetValue(ValidationRequiredProperty); }
-            set { 
-                SetValue(ValidationRequiredProperty, value); 
-                // Switching validation on always resets it to not validated, even if it was
-                // validated before; switching it off keeps the old Validated value.
-                if(value == true)               // If validation is requried..
-                Validated = false;              // Set as not validated..
-                RefreshLayout(); 
-            }
+            set { SetValue(ValidationRequiredProperty, value); }
+        }
+        private static void OnValidationRequiredChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
+            pCheckBox box = (pCheckBox)d;
+            // Switching validation on always resets it to not validated, even if it was
+            // validated before; switching it off keeps the old Validated value.
+            if((bool)e.NewValue == true)        // If validation is requried..
+            box.Validated = false;              // Set as not validated..
+            box.RefreshLayout();
         }
         // ========================= INNER BORDER BRUSH ========================= //
         public Brush InnerBorderBrush {
@@ -109,10 +113,9 @@ namespace FileExchangeService2015.Controls
         private void pCheckBox_Loaded(object sender, EventArgs e) {
             if(Template != null) {              // If there is a template to search within
                 Border bdr = Template.FindName("PART_VerifyContent", this) as Border; // Find the border representing the action
-                // Loaded can fire more than once, for example when the control is re-parented, and
-                // each time adds another handler to the same border; the handler is idempotent, so
-                // repeats only cost extra calls.
-                if(bdr != null) bdr.MouseDown += new MouseButtonEventHandler(b_MouseDown); // Add mouse down event handler
+                // Loaded can fire more than once, for example when the control is re-parented, so
+                // the handler is removed before it is added and the border holds it only once.
+                if(bdr != null) { bdr.MouseDown -= b_MouseDown; bdr.MouseDown += new MouseButtonEventHandler(b_MouseDown); } // Add mouse down event handler
             }                                   // End of template
             RefreshLayout();                    // Refresh layout
         }

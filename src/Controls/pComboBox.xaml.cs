@@ -293,8 +293,8 @@ namespace FileExchangeService2015.Controls
 
         /// <summary>
         /// Template parts can only be found once the template is applied, so the verify click and
-        /// the inner text box hooks are attached here. A second Loaded event attaches them a second
-        /// time.
+        /// the inner text box hooks are attached here. Each is removed first, so a second Loaded
+        /// event leaves one of each.
         /// </summary>
         private void pComboBox_Loaded(object sender, EventArgs e)
         {
@@ -302,10 +302,14 @@ namespace FileExchangeService2015.Controls
             {
                 Border partVerify = Template.FindName("PART_VerifyContent", this) as Border;
                 if (partVerify != null)
+                {
+                    partVerify.MouseDown -= b_MouseDown;
                     partVerify.MouseDown += new System.Windows.Input.MouseButtonEventHandler(b_MouseDown);
+                }
                 TextBox partEditableText = Template.FindName("PART_EditableTextBox", this) as TextBox;
                 if (partEditableText != null)
                 {
+                    partEditableText.TextChanged -= OnTextChanged;
                     partEditableText.TextChanged += new TextChangedEventHandler(OnTextChanged);
                 }
             }
@@ -392,12 +396,12 @@ namespace FileExchangeService2015.Controls
                 HideToolTip();
                 return;
             }
-            if (ToolTip == null)
+            // A plain text tool tip gives way to a ToolTip object that can hold the message.
+            if (!(ToolTip is ToolTip))
             {
                 ToolTip = new ToolTip();
           
             }
-            // If ToolTip was set to something other than a ToolTip object, tool is null here.
             var tool = ToolTip as ToolTip;
             tool.PlacementTarget = this;
             tool.Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom;
@@ -408,7 +412,8 @@ namespace FileExchangeService2015.Controls
 
         private void HideToolTip()
         {
-            if (this.ToolTip == null) return;
+            // A plain text tool tip has nothing to close.
+            if (!(this.ToolTip is ToolTip)) return;
             var tool = ToolTip as ToolTip;
 
             tool.IsOpen = false;

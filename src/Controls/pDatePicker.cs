@@ -125,14 +125,14 @@ namespace FileExchangeService2015.Controls
         #region Events
         /// <summary>
         /// Template parts exist only once the template is applied, so the click handler is hooked
-        /// here rather than in the constructor.
+        /// here rather than in the constructor; it is removed first, so a reload adds it only once.
         /// </summary>
         private void pDatePicker_Loaded(object sender, EventArgs e)
         {
             if (Template != null)
             {
                 Border b = this.Template.FindName("PART_VerifyContent", this) as Border;
-                if (b != null) b.MouseDown += new MouseButtonEventHandler(b_MouseDown);
+                if (b != null) { b.MouseDown -= b_MouseDown; b.MouseDown += new MouseButtonEventHandler(b_MouseDown); }
             }
 
             RefreshLayout();

@@ -146,9 +146,9 @@ namespace FileExchangeService2015.Controls {
         private void pTextBox_Loaded(object sender, EventArgs e) {
             if (this.Template != null) {
                 // The confirmation border only exists once the template is applied, so it is
-                // looked up on Loaded, not in the constructor.
+                // looked up on Loaded, not in the constructor. A reload must not add the handler twice.
                 Border b = Template.FindName("PART_VerifyContent", this) as Border;
-                if (b != null) { b.MouseDown += b_MouseDown; }
+                if (b != null) { b.MouseDown -= b_MouseDown; b.MouseDown += b_MouseDown; }
             }
             RefreshLayout(); 
         }
@@ -224,7 +224,8 @@ namespace FileExchangeService2015.Controls {
                 this.HideToolTip();
                 return;
             }
-            if (this.ToolTip == null) {
+            // A plain text tooltip gives way to a ToolTip object that can hold the message.
+            if (!(this.ToolTip is ToolTip)) {
                 this.ToolTip = new ToolTip();
             }
             ToolTip t = this.ToolTip as ToolTip;
@@ -236,7 +237,8 @@ namespace FileExchangeService2015.Controls {
         }
 
         private void HideToolTip() {
-            if (this.ToolTip == null)
+            // A plain text tooltip has nothing to close.
+            if (!(this.ToolTip is ToolTip))
                 return;
             ToolTip t = this.ToolTip as ToolTip;
             t.IsOpen = false;
