@@ -99,7 +99,11 @@ namespace FileExchangeService2015
             _abort = true;
             if (threadLoop != null)
             {
-                if (threadLoop.ThreadState == System.Threading.ThreadState.Running) threadLoop.Join();
+                // Without a window the loop is waited for while it is alive, asleep between polls
+                // or not, so it cannot run on beside a later one. With a window it may be waiting
+                // on the window's thread, or be the thread that asked for this stop, so there only
+                // a running loop is waited for.
+                if (threadLoop.ThreadState == System.Threading.ThreadState.Running || (threadLoop.IsAlive && OwnerWindow == null)) threadLoop.Join();
                 threadLoop = null;
             }
         }

@@ -92,8 +92,11 @@ namespace FileExchangeService2015
             if (threadLoop != null)
             {
                 // Join waits for the loop to notice _abort. The loop sleeps in 20 ms steps, so it
-                // exits soon after the current DownloadFiles call ends.
-                if (threadLoop.ThreadState == System.Threading.ThreadState.Running)
+                // exits soon after the current DownloadFiles call ends. Without a window it is
+                // waited for while it is alive, asleep or not; with a window it may be waiting on
+                // the window's thread, or be the thread that asked for this stop, so there only a
+                // running loop is waited for.
+                if (threadLoop.ThreadState == System.Threading.ThreadState.Running || (threadLoop.IsAlive && OwnerWindow == null))
                     threadLoop.Join();
                 
                 threadLoop = null;
@@ -176,10 +179,8 @@ namespace FileExchangeService2015
 
                             try
                             {
-                                FileStream stream = new FileStream(newFilePath, FileMode.Create);
-                                stream.Write(file.Binary, 0, file.Binary.Length);
-                                stream.Close();
-                                stream.Dispose();
+                                using (FileStream stream = new FileStream(newFilePath, FileMode.Create))
+                                    stream.Write(file.Binary, 0, file.Binary.Length);
 
                                 // A file is marked downloaded only after it is fully written, so a
                                 // failed write leaves it on the server for the next sweep.
@@ -199,7 +200,18 @@ namespace FileExchangeService2015
                     }
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                // A failed query or folder marks the setting as failing and is logged, as a failed
+                // sweep is; the service may be out of reach for both.
+                try
+                {
+                    FileExchangeService svc = new FileExchangeService();
+                    svc.TransferSettingsUpdateStatus(FEKey, this.Settings, "ERROR");
+                    svc.LogException(FEKey, this.Settings, ex);
+                }
+                catch (Exception) { }
+            }
         }
 
         private static bool IsInsideFolder(string folder, string filePath)

@@ -282,8 +282,8 @@ namespace FileExchangeService2015
                 fes.FileUpload(FEKey, bytes, settings.MessageType, file.Name, file.FullName); // Upload file
                 return true;                    // Return true
             }                               // End of try block
-            catch(Exception ex) {           // Exception catch clause
-                throw ex;                   // Rethrow the exception
+            catch(Exception) {              // Exception catch clause
+                throw;                      // Rethrow the exception
             }                               // End of catch clause
         }
         /// <summary>
@@ -298,8 +298,8 @@ namespace FileExchangeService2015
                 fes = CreateFileExchangeServiceClient();            // Create communication client
                 return fes.FilesAvailableForDownload(FEKey, settings.MessageType); // Get the files available for download of the given type
             }                               // End of try block
-            catch(Exception ex) {           // Exception catch clause
-                throw ex;                   // Rethrow the exception
+            catch(Exception) {              // Exception catch clause
+                throw;                      // Rethrow the exception
             }                               // End of catch clause
         }
         /// <summary>
@@ -315,8 +315,8 @@ namespace FileExchangeService2015
                 fes = CreateFileExchangeServiceClient();            // Create communication client
                 return fes.FileDownload(FEKey, id);                 // Download file from the server
             }                               // End of try block
-            catch(Exception ex) {           // Exception catch clause
-                throw ex;                   // Rethrow the exception
+            catch(Exception) {              // Exception catch clause
+                throw;                      // Rethrow the exception
             }                               // End of catch clause
         }
         /// <summary>
@@ -332,8 +332,8 @@ namespace FileExchangeService2015
                 fes = CreateFileExchangeServiceClient();            // Create communication client
                 return fes.FileSetAsDownloaded(FEKey, id);          // Mark file as downloaded on the server
             }                               // End of try block
-            catch(Exception ex) {           // Exception catch clause
-                throw ex;                   // Rethrow the exception
+            catch(Exception) {              // Exception catch clause
+                throw;                      // Rethrow the exception
             }                               // End of catch clause
         }
         /// <summary>

@@ -152,7 +152,8 @@ WaitForConfiguration:
 
         /// <summary>
         /// Any failure to reach the exchange service is swallowed. The current settings and workers
-        /// stay as they are, and the next reload request tries again.
+        /// stay as they are, and the next reload request tries again. A single run with no worker
+        /// completes here.
         /// </summary>
         private void _loadTransferSettings() {
             FileExchangeService fes = new FileExchangeService();
@@ -171,6 +172,10 @@ WaitForConfiguration:
             finally {
                 fes = null;
             }
+            // With no worker to report a sweep, as after a failed first load or for a key with no
+            // folders, nothing else would complete a single run. It is raised on a thread of its
+            // own, since stopping the controllers waits for this loop.
+            if (ExitAfterOneSweep && Sweepers.Count == 0 && Downloaders.Count == 0) new Thread(CheckForSingleRunCompleted).Start();
         }
 
         /// <summary>

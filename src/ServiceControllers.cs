@@ -87,15 +87,15 @@ namespace FileExchangeService2015
         }
 
         /// <summary>
-        /// Join waits for the loop to stop every controller. If called from the loop thread itself,
-        /// as the update and single-run callbacks may be, it would wait on itself.
+        /// Join waits for the loop to stop every controller. Called from the loop thread itself, as
+        /// the update callback is, it does not wait on itself; the loop stops them once it returns.
         /// </summary>
         public void Stop()
         {
             _abort = true;
             if (threadLoop != null)
             {
-                threadLoop.Join();
+                if (threadLoop != Thread.CurrentThread) threadLoop.Join();
                 threadLoop = null;
             }
 
@@ -126,7 +126,10 @@ namespace FileExchangeService2015
                     // is never shut down by an update.
                     if (_nextUpdateCheck < DateTime.Now && System.Diagnostics.Debugger.IsAttached == false)
                     {
-                        UpdateApplication(ShutDownDueToUpdate);
+                        // An update that fails, e.g. with the update server out of reach, is tried
+                        // again at the next check instead of ending the loop.
+                        try { UpdateApplication(ShutDownDueToUpdate); }
+                        catch (Exception) { }
                     }
                     // Leaves the inner loop to reload and restart the controllers. The controllers
                     // are stopped only once the abort flag ends both loops.

@@ -51,14 +51,11 @@ namespace FileExchangeService2015
         /// <param name="settings">Settings that has been encoded previously with "GetSettings()"</param>
         public static void StoreSettings(string settings) {
             try {                               // Could fail, if bad encoding
-                // An empty string gives one line with no tab; splits[1] then throws, so the catch
-                // drops the whole import without saving.
+                // A line with no tab, such as the one an empty export gives, is skipped.
                 string[] lines = settings.Split('\n');   // Split lines
                 foreach(string line in lines) { // For each line
                     string[] splits = line.Split('\t'); // Get key and value pair
-                    // Each line stops the loop if it has no tab; settings already applied stay in
-                    // memory without being saved.
-                    SetSetting(splits[0], splits[1], false); // Set setting
+                    if(splits.Length > 1) SetSetting(splits[0], splits[1], false); // Set setting
                 }                               // End of foreach loop
                 SaveSettingsNow();              // Save settings
             }                                   // Do nothing on exception
@@ -165,6 +162,7 @@ namespace FileExchangeService2015
         public static void SetSetting(string token, string value, bool SaveNow) {
             // Resolve application level storage of settings in the .config file
             int Retries = 100;              // Number of retries
+            bool changed = false;           // Set once the value differs, so a retry after a failed save saves again
             // Read-only waits: 99 sleeps of 50 ms, about five seconds, then the value is silently
             // not stored.
             while (true) {                  // While not specified otherwise
@@ -177,7 +175,8 @@ namespace FileExchangeService2015
                     }                           // End of check for read-only settings
                     // Unchanged values skip the write, so SaveNow does not save in that case, even
                     // if earlier edits are still pending.
-                    if (GetSetting(token) != value) {       // If the setting was an update
+                    if (changed || GetSetting(token) != value) { // If the setting was an update
+                        changed = true;
                         // Remove-then-Add is needed because Add on an existing key appends to the
                         // value rather than replacing it.
                         ConfigurationFile.AppSettings.Settings.Remove(token); // Remove old setting

@@ -282,10 +282,9 @@ namespace FileExchangeService2015
                         return false;
                     try
                     {
-                        WebClient client = new WebClient();
-                        Byte[] bytes = client.DownloadData(REMOTE_HOST + "file.aspx?app=" + Parent.StartupInfo.ApplicationName + "&auth=" + Parent.StartupInfo.AuthKey + "&file=" + Path);
-                        client.Dispose();
-                        client = null;
+                        Byte[] bytes;
+                        using (WebClient client = new WebClient())
+                            bytes = client.DownloadData(REMOTE_HOST + "file.aspx?app=" + Parent.StartupInfo.ApplicationName + "&auth=" + Parent.StartupInfo.AuthKey + "&file=" + Path);
                         if (bytes != null && bytes.Length > 0)
                         {
                             if (!LocalFile.Exists)
@@ -318,6 +317,8 @@ namespace FileExchangeService2015
                                     #endregion
                                 }
                             }
+                            // Written in place or, while the file is locked, as a temp copy.
+                            return true;
                         }
                     }
                     catch (Exception ex)
@@ -408,7 +409,7 @@ namespace FileExchangeService2015
                 try
                 {
                     if (OnUpdateCompleted != null)
-                        OnUpdateCompleted(false);
+                        OnUpdateCompleted(true);
                     FileInfo UpdateToolLocation = new FileInfo(Path.Combine(StartupInfo.PrimaryExeFile.Directory.FullName, "PELRIMEX.ApplicationUpdater.exe"));
                     if (UpdateToolLocation.Exists)
                     {
@@ -425,10 +426,8 @@ namespace FileExchangeService2015
                     #region Download update tool
 
                     //Download PELRIMEX.ApplicationUpdater
-                    WebClient client = new WebClient();
-                    client.DownloadFile(REMOTE_HOST + "appUpdater.aspx?app=" + StartupInfo.ApplicationName + "&auth=" + StartupInfo.AuthKey, UpdateToolLocation.FullName);
-                    client.Dispose();
-                    client = null;
+                    using (WebClient client = new WebClient())
+                        client.DownloadFile(REMOTE_HOST + "appUpdater.aspx?app=" + StartupInfo.ApplicationName + "&auth=" + StartupInfo.AuthKey, UpdateToolLocation.FullName);
                     UpdateToolLocation = new FileInfo(Path.Combine(StartupInfo.PrimaryExeFile.Directory.FullName, "PELRIMEX.ApplicationUpdater.exe"));
 
                     #endregion
@@ -449,8 +448,11 @@ namespace FileExchangeService2015
                         }
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
+                    // The locked files are still the old ones, so the caller is told, as for a
+                    // failed file list.
+                    throw;
                 }
             }
             else
@@ -466,11 +468,8 @@ namespace FileExchangeService2015
 
             try
             {
-                var client = new WebClient();
-
-                result = client.DownloadString(REMOTE_HOST + url);
-                client.Dispose();
-                client = null;
+                using (var client = new WebClient())
+                    result = client.DownloadString(REMOTE_HOST + url);
             }
             catch (Exception ex)
             {

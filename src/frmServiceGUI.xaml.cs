@@ -93,8 +93,13 @@ namespace FileExchangeService2015
         private void CheckForUpdatesAtStartUp()
         {
             // ExitForUpdate is passed as the callback that closes the window for an update. It
-            // sets shuttingDown so the completion step below is skipped.
-            controllers.UpdateApplication(ExitForUpdate);
+            // sets shuttingDown so the completion step below is skipped. A failed update, e.g. with
+            // the update server out of reach, is shown and the exchanges start as they are.
+            try { controllers.UpdateApplication(ExitForUpdate); }
+            catch (Exception ex)
+            {
+                System.Windows.Forms.MessageBox.Show("FileExchange could not be updated!\r\n\r\n" + ex.Message, "Update failed!", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
+            }
             System.Threading.Thread.Sleep(500);
             // If an update closed the window, the controllers must not be started on a window that
             // is closing.

@@ -23,9 +23,10 @@ namespace FileExchangeService2015.Migration
 
         /// <summary>
         /// Moves send and receive folders from settings.xml, relative to the current directory,
-        /// into the service. The key is stored locally first and is then sent with every update.
-        /// Expects sendsettings, receivesettings and securitysettings to be present, since each is
-        /// dereferenced without a check. Always returns true.
+        /// into the service. The key is added to the local key list first and is then sent with
+        /// every update. Expects sendsettings, receivesettings and securitysettings to be present,
+        /// since each is dereferenced without a check. Folders the service did not take stay in
+        /// the file for the next run, and false is returned.
         /// </summary>
         public static bool MigrateSettings()
         {
@@ -33,7 +34,8 @@ namespace FileExchangeService2015.Migration
             {
                 FileExchangeService feService = new FileExchangeService();
                 Settings settings = Settings.FromXml(System.IO.File.ReadAllText("settings.xml"));
-                FileExchangeService2015.Settings.SetSetting("FEKey", settings.SecuritySetting.FEKey, true);
+                FileExchangeService2015.Settings.AddSettingArray("FEKey", settings.SecuritySetting.FEKey, ',', true);
+                List<Setting> migrated = new List<Setting>();
 
                 foreach (Setting s in settings.SendSettings.SettingsList)
                 {
@@ -56,8 +58,9 @@ namespace FileExchangeService2015.Migration
                         // A failed update skips only this folder. The loop continues with the next
                         // one.
                         feService.UpdateTransferSetting(settings.SecuritySetting.FEKey, ts);
+                        migrated.Add(s);
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         // Do nothing in case no connect can be made.
                     }
@@ -77,14 +80,25 @@ namespace FileExchangeService2015.Migration
                         ts.SweepIntervalMS = 30000;
 
                         feService.UpdateTransferSetting(settings.SecuritySetting.FEKey, ts);
+                        migrated.Add(s);
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         // Do nothing in case no connect can be made.
                     }
                 }
-                // Deleted even if every update failed, so migration runs at most once per file.
-                System.IO.File.Delete("settings.xml");
+                // The file goes once every folder is in the service; otherwise it keeps only the
+                // folders still to move, so none is sent twice.
+                settings.SendSettings.SettingsList.RemoveAll(migrated.Contains);
+                settings.ReceiveSettings.SettingsList.RemoveAll(migrated.Contains);
+                if (settings.SendSettings.SettingsList.Count + settings.ReceiveSettings.SettingsList.Count == 0)
+                    System.IO.File.Delete("settings.xml");
+                else
+                {
+                    using (StreamWriter writer = new StreamWriter("settings.xml"))
+                        new XmlSerializer(typeof(Settings)).Serialize(writer, settings);
+                    return false;
+                }
             }
 
             return true;

@@ -1,3 +1,5 @@
+using System.IO;
+using System.Threading;
 using Xunit;
 
 namespace FileExchangeService2015.Tests
@@ -42,6 +44,22 @@ namespace FileExchangeService2015.Tests
             Assert.Equal("1", Settings.GetSetting("ExportA"));
             Assert.Equal("two", Settings.GetSetting("ExportB"));
             Assert.Contains("ExportA\t1", Settings.GetSettings().Split('\n'));
+        }
+
+        [Fact]
+        public void AChangeIsSavedOnceTheFileCanBeWrittenAgain()
+        {
+            Settings.SetSetting("SavedLater", "before", true);
+            // A folder in the file's place makes the first saves fail, as a locked file does.
+            File.Delete(TestConfiguration.FilePath);
+            Directory.CreateDirectory(TestConfiguration.FilePath);
+            Thread release = new Thread(() => { Thread.Sleep(300); Directory.Delete(TestConfiguration.FilePath); });
+            release.Start();
+
+            Settings.SetSetting("SavedLater", "after", true);
+            release.Join();
+
+            Assert.Contains("SavedLater\tafter", Settings.GetSettings().Split('\n'));
         }
     }
 }

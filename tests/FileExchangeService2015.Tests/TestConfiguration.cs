@@ -13,6 +13,8 @@ namespace FileExchangeService2015.Tests
     {
         private static string path;
 
+        internal static string FilePath { get { return path; } }
+
         internal static void Use()
         {
             if (path != null) return;

@@ -39,7 +39,14 @@ namespace FileExchangeService2015.Tests
                 File.SetLastWriteTime(Path.Combine(local, "same.txt"), ServerTime);
                 FileInfo exe = new FileInfo(Path.Combine(local, "FileExchangeService2015.exe"));
 
-                new UpdateService(new UpdateService.UpdateStartInfo(Application, Environment.GetEnvironmentVariable("UPDATE_KEY"), exe, "")).Update();
+                UpdateService update = new UpdateService(new UpdateService.UpdateStartInfo(Application, Environment.GetEnvironmentVariable("UPDATE_KEY"), exe, ""));
+                var reported = new System.Collections.Generic.Dictionary<string, bool>();
+                update.OnFileDownloaded += (file, success, index, total) => reported[file.Path] = success;
+                update.Update();
+
+                Assert.True(reported["new.txt"]);
+                Assert.True(reported["newer.txt"]);
+                Assert.False(reported["..\\escape.txt"]);
 
                 Assert.Equal("server new.txt", File.ReadAllText(Path.Combine(local, "new.txt")));
                 Assert.Equal(ServerTime, File.GetLastWriteTime(Path.Combine(local, "new.txt")));
