@@ -184,7 +184,6 @@ WaitForConfiguration:
         /// removes workers whose Id disappeared.
         /// </summary>
         private void _PopulateTransferSettings(TransferSettings tsNew) {
-            FileExchangeService2015.FES.TransferSetting ts1;
             DirectorySweeper ds;
             FileDownloader fdl;
             int index;
@@ -215,9 +214,7 @@ WaitForConfiguration:
             if (ts == null) {
                 ts = tsNew;
 
-                foreach (FileExchangeService2015.FES.TransferSetting ts1Tmp in ts.SendSettings) {
-                    ts1 = ts1Tmp;
-
+                foreach (FileExchangeService2015.FES.TransferSetting ts1 in ts.SendSettings) {
                     ds = new DirectorySweeper(ts1, ExitAfterOneSweep, ts.FEKey, guiInstance, OwnerWindow);
                     ds.OnSweepCompleted += new DirectorySweeper.SweepCompleted(dsw_OnSweepCompleted);
                     ds.OnFileSentToServer += new DirectorySweeper.FileEvent(dsw_OnFileSentToServer);
@@ -227,18 +224,14 @@ WaitForConfiguration:
                     Sweepers.Add(ds);
                 }
 
-                foreach (FileExchangeService2015.FES.TransferSetting ts1Tmp in ts.ReceiveSettings) {
-                    ts1 = ts1Tmp;
-
+                foreach (FileExchangeService2015.FES.TransferSetting ts1 in ts.ReceiveSettings) {
                     fdl = new FileDownloader(ts1, ExitAfterOneSweep, ts.FEKey, guiInstance, OwnerWindow);
                     fdl.OnDownloadCompleted += new FileDownloader.DownloadCompleted(fdl_OnDownloadCompleted);
 
                     Downloaders.Add(fdl);
                 }
             } else {
-                foreach (FileExchangeService2015.FES.TransferSetting ts1Tmp in tsNew.SendSettings) {
-                    ts1 = ts1Tmp;
-
+                foreach (FileExchangeService2015.FES.TransferSetting ts1 in tsNew.SendSettings) {
                     // A matching worker keeps running and only gets its Settings object swapped,
                     // so its thread is not recreated.
                     for (index = Sweepers.Count - 1; index >= 0; index--) {
@@ -250,9 +243,7 @@ WaitForConfiguration:
                     }
                 }
 
-                foreach (FileExchangeService2015.FES.TransferSetting ts1Tmp in tsNew.ReceiveSettings) {
-                    ts1 = ts1Tmp;
-
+                foreach (FileExchangeService2015.FES.TransferSetting ts1 in tsNew.ReceiveSettings) {
                     for (index = Downloaders.Count - 1; index >= 0; index--) {
                         if (Downloaders[index].Settings.Id == ts1.Id) {
                             if (Downloaders[index].Settings != ts1) {
@@ -264,9 +255,7 @@ WaitForConfiguration:
 
                 // Ids present in tsNew but not in the old ts get new workers. ts.FEKey equals
                 // tsNew.FEKey on this path, so the key passed is the current one.
-                foreach (FileExchangeService2015.FES.TransferSetting ts1Tmp in tsNew.SendSettings.Where(p => !ts.SendSettings.Any(p2 => p2.Id == p.Id))) {
-                    ts1 = ts1Tmp;
-
+                foreach (FileExchangeService2015.FES.TransferSetting ts1 in tsNew.SendSettings.Where(p => !ts.SendSettings.Any(p2 => p2.Id == p.Id))) {
                     ds = new DirectorySweeper(ts1, ExitAfterOneSweep, ts.FEKey, guiInstance, OwnerWindow);
                     ds.OnSweepCompleted += new DirectorySweeper.SweepCompleted(dsw_OnSweepCompleted);
                     ds.OnFileSentToServer += new DirectorySweeper.FileEvent(dsw_OnFileSentToServer);
@@ -276,9 +265,7 @@ WaitForConfiguration:
                     Sweepers.Add(ds);
                 }
 
-                foreach (FileExchangeService2015.FES.TransferSetting ts1Tmp in tsNew.ReceiveSettings.Where(p => !ts.ReceiveSettings.Any(p2 => p2.Id == p.Id))) {
-                    ts1 = ts1Tmp;
-
+                foreach (FileExchangeService2015.FES.TransferSetting ts1 in tsNew.ReceiveSettings.Where(p => !ts.ReceiveSettings.Any(p2 => p2.Id == p.Id))) {
                     fdl = new FileDownloader(ts1, ExitAfterOneSweep, ts.FEKey, guiInstance, OwnerWindow);
                     fdl.OnDownloadCompleted += new FileDownloader.DownloadCompleted(fdl_OnDownloadCompleted);
 
@@ -287,8 +274,7 @@ WaitForConfiguration:
 
                 // Ids present only in the old ts lose their workers. ts must still hold the old
                 // settings here, which is why it is replaced only afterwards.
-                foreach (FileExchangeService2015.FES.TransferSetting ts1Tmp in ts.SendSettings.Where(p => !tsNew.SendSettings.Any(p2 => p2.Id == p.Id))) {
-                    ts1 = ts1Tmp;
+                foreach (FileExchangeService2015.FES.TransferSetting ts1 in ts.SendSettings.Where(p => !tsNew.SendSettings.Any(p2 => p2.Id == p.Id))) {
                     for (index = Sweepers.Count - 1; index >= 0; index--) {
                         if (Sweepers[index].Settings.Id == ts1.Id) {
                             Sweepers[index].OnSweepCompleted -= new DirectorySweeper.SweepCompleted(dsw_OnSweepCompleted);
@@ -301,8 +287,7 @@ WaitForConfiguration:
                     }
                 }
 
-                foreach (FileExchangeService2015.FES.TransferSetting ts1Tmp in ts.ReceiveSettings.Where(p => !tsNew.ReceiveSettings.Any(p2 => p2.Id == p.Id))) {
-                    ts1 = ts1Tmp;
+                foreach (FileExchangeService2015.FES.TransferSetting ts1 in ts.ReceiveSettings.Where(p => !tsNew.ReceiveSettings.Any(p2 => p2.Id == p.Id))) {
                     for (index = Downloaders.Count - 1; index >= 0; index--) {
                         if (Downloaders[index].Settings.Id == ts1.Id) {
                             Downloaders[index].OnDownloadCompleted -= new FileDownloader.DownloadCompleted(fdl_OnDownloadCompleted);
