@@ -137,7 +137,7 @@ namespace FileExchangeService2015
                 }                
 
                 // Wait until the next sweep time
-                lastSweep = DateTime.Now.AddMilliseconds((double)_settings.SweepIntervalMS);                
+                lastSweep = DateTime.Now.AddMilliseconds(_settings.SweepIntervalMS);                
                 // The countdown works in whole seconds: with an interval of 90000 ms this starts
                 // at 90 and the screen is refreshed only when the truncated value changes, not
                 // every 20 ms poll.

@@ -15,7 +15,7 @@ namespace FileExchangeService2015 {
             // always opens the window.
             if (System.Diagnostics.Debugger.IsAttached) args = new string[] { "-v" };
 
-            if ((args != null) && (args.Length) > 0) {
+            if ((args != null) && (args.Length > 0)) {
                 // Options are matched without regard to case, and "-" and "/" prefixes are
                 // equivalent. An unknown option does nothing and the process exits.
                 switch (args[0].ToLower()) {

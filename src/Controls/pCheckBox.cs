@@ -50,10 +50,8 @@ namespace FileExchangeService2015.Controls
                 // A disabled box never blocks validation of its form, whatever its checked state.
                 if(!IsEnabled) return true;                                 // If the control is not enabled, set as okay
                 if(IsRequired) {                                            // If a value is required from the checkbox
-                    // IsChecked is read once so both tests see the same value; only true passes,
-                    // and null (indeterminate) counts the same as false.
-                    bool? isChecked = IsChecked;                                // Create temporary value to store IsChecked.. sometimes it acts weird without this..
-                    return isChecked.GetValueOrDefault() && isChecked.HasValue; // Return true if the checkbox has been checked
+                    // Only true passes; null (indeterminate) counts the same as false.
+                    return IsChecked == true;                                   // Return true if the checkbox has been checked
                 }                                                           // End of check
                 else return true;                                           // If a value is not required from the checkbox, set as okay
             }

@@ -352,7 +352,7 @@ namespace FileExchangeService2015.Controls
                 }
                 FilterMatch filter = this.FilterRequirementsMet;
                 // Outer border is white at alpha 180 of 255, about 70% opacity.
-                OuterBorderBrush = new SolidColorBrush(Color.FromArgb((byte)180, 255, 255, 255));
+                OuterBorderBrush = new SolidColorBrush(Color.FromArgb(180, 255, 255, 255));
                 // A missing required value only triggers the message while the user is focused on
                 // or hovering over the control, so untouched forms do not show open tool tips.
                 if (filter == FilterMatch.FilterFailed || (filter == FilterMatch.NoContent && IsRequired == true && (IsKeyboardFocused || IsFocused || IsMouseOver)))
@@ -368,10 +368,10 @@ namespace FileExchangeService2015.Controls
                     InnerBorderBrush = System.Windows.Media.Brushes.Red;
                 }else if (IsContentOkay == true && IsRequired == true)
                 {
-                    InnerBorderBrush = new SolidColorBrush(Color.FromArgb((byte)(255), 0, 190, 0));
+                    InnerBorderBrush = new SolidColorBrush(Color.FromArgb(255, 0, 190, 0));
                 }
                 else
-                    InnerBorderBrush = new SolidColorBrush(Color.FromArgb((byte)69, 0, 0, 0));
+                    InnerBorderBrush = new SolidColorBrush(Color.FromArgb(69, 0, 0, 0));
             }
             else
             {
@@ -381,8 +381,8 @@ namespace FileExchangeService2015.Controls
                     if (partVerify != null)
                         partVerify.Visibility = Visibility.Collapsed;
                 }
-                OuterBorderBrush = new SolidColorBrush(Color.FromArgb((byte)180, 255, 255, 255));
-                InnerBorderBrush = new SolidColorBrush(Color.FromArgb((byte)69, 0, 0, 0));
+                OuterBorderBrush = new SolidColorBrush(Color.FromArgb(180, 255, 255, 255));
+                InnerBorderBrush = new SolidColorBrush(Color.FromArgb(69, 0, 0, 0));
                 HideToolTip();
             }
         }

@@ -100,8 +100,8 @@ namespace FileExchangeService2015.Controls {
                 // A disabled box always counts as okay, so it never blocks validation.
                 if (!IsEnabled) return true;
                 FilterMatch f = FilterRequirementsMet;
-                // Cast 0 is NoContent: empty is acceptable only when the box is not required.
-                return (f == FilterMatch.FilterOkay || ((int)f == 0 && !IsRequired));
+                // Empty is acceptable only when the box is not required.
+                return (f == FilterMatch.FilterOkay || (f == FilterMatch.NoContent && !IsRequired));
             }
         }
 
@@ -177,7 +177,7 @@ namespace FileExchangeService2015.Controls {
 
                 // An empty required box shows the message only while it has keyboard focus, so
                 // untouched boxes stay quiet.
-                if (f == FilterMatch.FilterFailed || (((int)f == 0) && IsRequired && this.IsKeyboardFocused)) {
+                if (f == FilterMatch.FilterFailed || ((f == FilterMatch.NoContent) && IsRequired && this.IsKeyboardFocused)) {
                     ShowToolTip(FilterErrorMessage);
                 } else
                     HideToolTip();
