@@ -45,7 +45,7 @@ namespace FileExchangeService2015
         private System.Threading.Thread threadLoop = null;
         private bool _abort = false;
         private FileExchangeService2015.Controls.TSInstance _gui = null;
-        private FileExchangeService2015.Controls.ActiveReceiveSetting _ctrlSender = null;
+        private FileExchangeService2015.Controls.ActiveReceiveSetting _ctrlReceiver = null;
         private Window OwnerWindow = null;
         #endregion
 
@@ -66,7 +66,7 @@ namespace FileExchangeService2015
         public void Dispose()
         {
             this.Stop();
-            if (_gui != null && _ctrlSender != null)
+            if (_gui != null && _ctrlReceiver != null)
             {
                 _gui.RemoveSetting(this.Settings);
             }
@@ -115,9 +115,9 @@ namespace FileExchangeService2015
 
                 // In one-sweep mode the row is marked okay and the loop ends after a single
                 // download pass.
-                if (ExitAfterOneSweep && _ctrlSender != null)
+                if (ExitAfterOneSweep && _ctrlReceiver != null)
                 {
-                    _ctrlSender.MarkAsOkay();
+                    _ctrlReceiver.MarkAsOkay();
                 }
                 if (OnDownloadCompleted != null) OnDownloadCompleted(this);
 
@@ -253,15 +253,15 @@ namespace FileExchangeService2015
 
                 // The row is created on the GUI's dispatcher thread, because WPF controls may only
                 // be touched from the thread that owns them.
-                _ctrlSender = new FileExchangeService2015.Controls.ActiveReceiveSetting();
-                _gui.pnlReceiving.Children.Add(_ctrlSender);
+                _ctrlReceiver = new FileExchangeService2015.Controls.ActiveReceiveSetting();
+                _gui.pnlReceiving.Children.Add(_ctrlReceiver);
             }
         }
 
         private void RefreshGUI(int seconds)
         {
             System.Diagnostics.Debug.WriteLine("DOWNLOADING " + _settings.Path + " in " + seconds + " seconds...");
-            if (_ctrlSender != null && OwnerWindow != null && !_abort) _ctrlSender.RefreshContent(_settings, seconds);
+            if (_ctrlReceiver != null && OwnerWindow != null && !_abort) _ctrlReceiver.RefreshContent(_settings, seconds);
         }
     }
 }

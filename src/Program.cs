@@ -131,34 +131,34 @@ namespace FileExchangeService2015 {
         /// </summary>
         public static string ToRelativeTimeSpan(this TimeSpan ts) {
             // The sign is taken first; the parts below are read from the span's length.
-            string suffix = (ts.TotalSeconds < 0.0) ? "-" : "";
+            string prefix = (ts.TotalSeconds < 0.0) ? "-" : "";
             double delta = Math.Abs(ts.TotalSeconds);
             ts = ts.Duration();
 
             if (delta < 60) {
-                return suffix + (ts.Seconds == 1 ? "1 second" : ts.Seconds + " seconds");
+                return prefix + (ts.Seconds == 1 ? "1 second" : ts.Seconds + " seconds");
             } else if (delta < 2 * 60) {
-                return suffix + "1 minute";
+                return prefix + "1 minute";
             } else if (delta < 45 * 60) {
-                return suffix + ts.Minutes + " minutes";
+                return prefix + ts.Minutes + " minutes";
             } else if (delta < 90 * 60) {
-                return suffix + "1 hour";
+                return prefix + "1 hour";
             } else if (delta < 24 * 60 * 60) {
-                return suffix + ts.Hours + " hours";
+                return prefix + ts.Hours + " hours";
             } else if (delta < 48 * 60 * 60) {
-                return suffix + "24 hours";
+                return prefix + "24 hours";
             } else if (delta < 30 * 24 * 60 * 60) {
-                return suffix + ts.Days + " days";
+                return prefix + ts.Days + " days";
             } else if (delta < 12 * 30 * 24 * 60 * 60L) {
                 // Months are taken as 30 days each, so 59 days gives 1, shown as "1 month", and 75
                 // days gives "2 months".
                 int months = Convert.ToInt32(Math.Floor((double)ts.Days / 30));
-                return suffix + (months <= 1 ? "1 month" : months + " months");
+                return prefix + (months <= 1 ? "1 month" : months + " months");
             } else {
                 // Years are taken as 365 days each. Because the bands overlap, 360 to 729 days all
                 // show "1 year".
                 int years = Convert.ToInt32(Math.Floor((double)ts.Days / 365));
-                return suffix + (years <= 1 ? "1 year" : years + " years");
+                return prefix + (years <= 1 ? "1 year" : years + " years");
             }
         }
     }

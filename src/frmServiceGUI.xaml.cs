@@ -298,7 +298,7 @@ namespace FileExchangeService2015
             }
             else
             {
-                RefreshIntanceCount();
+                RefreshInstanceCount();
                 RefreshToolbar();
             }
         }
@@ -323,7 +323,7 @@ namespace FileExchangeService2015
                     pnlControllers.Children.Remove(controller.GUIInstance);
                 }
 
-                RefreshIntanceCount();
+                RefreshInstanceCount();
                 RefreshToolbar();
             }
         }
@@ -339,7 +339,7 @@ namespace FileExchangeService2015
             }
             else
             {
-                RefreshIntanceCount();
+                RefreshInstanceCount();
                 if (SelectedInstance != null)
                 {
                     SelectedInstance.IsSelected = false;
@@ -355,7 +355,7 @@ namespace FileExchangeService2015
             }
         }
 
-        private void RefreshIntanceCount()
+        private void RefreshInstanceCount()
         {
             // Rows switch their layout once more than one exchange is listed.
             bool ActAsWithMultipleInstances = (pnlControllers.Children.Count > 1);

@@ -43,17 +43,17 @@ namespace FileExchangeService2015.Controls
             {
                 if (Environment.OSVersion.Version.Major >= 6)
                 {
-                    DoubleAnimation rtAnin = new DoubleAnimation();
-                    rtAnin.FillBehavior = FillBehavior.Stop;
+                    DoubleAnimation rtAnim = new DoubleAnimation();
+                    rtAnim.FillBehavior = FillBehavior.Stop;
                     // One counter-clockwise turn per second, around the image centre set below.
-                    rtAnin.From = 360;
-                    rtAnin.To = 0;
-                    rtAnin.Duration = new Duration(new TimeSpan(0, 0, 0, 0, 1000));
-                    rtAnin.RepeatBehavior = RepeatBehavior.Forever;
+                    rtAnim.From = 360;
+                    rtAnim.To = 0;
+                    rtAnim.Duration = new Duration(new TimeSpan(0, 0, 0, 0, 1000));
+                    rtAnim.RepeatBehavior = RepeatBehavior.Forever;
 
                     this.imgBusy.RenderTransformOrigin = new Point(0.5, 0.5);
                     this.imgBusy.RenderTransform = rt;
-                    rt.BeginAnimation(RotateTransform.AngleProperty, rtAnin);
+                    rt.BeginAnimation(RotateTransform.AngleProperty, rtAnim);
                 }
 
                 // GetValue returns the current animated opacity, so showing during a fade

@@ -17,7 +17,7 @@ namespace FileExchangeService2015.Controls
         public event SelectionChanged OnSelectionChanged;
 
         ServiceController _Controller;
-        System.Windows.Media.SolidColorBrush SelectedBackgound = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(218, 242, 255));
+        System.Windows.Media.SolidColorBrush SelectedBackground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(218, 242, 255));
         System.Windows.Media.SolidColorBrush SelectedBorder = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(127, 203, 242));
 
         bool _IsSelected = false;
@@ -89,7 +89,7 @@ namespace FileExchangeService2015.Controls
             // border is reset.
             if (ActAsWithMultipleInstances)
             {
-                bdrSelection.Background = (IsSelected ? SelectedBackgound : System.Windows.Media.Brushes.Transparent);
+                bdrSelection.Background = (IsSelected ? SelectedBackground : System.Windows.Media.Brushes.Transparent);
                 if (IsSelected)
                 {
                     bdrSelection.BorderBrush = SelectedBorder;
@@ -127,21 +127,21 @@ namespace FileExchangeService2015.Controls
                 return;
             }
 
-            foreach (ActiveSendSetting sss in pnlSending.Children)
+            foreach (ActiveSendSetting row in pnlSending.Children)
             {
-                if (sss.Settings.Id == setting.Id)
+                if (row.Settings.Id == setting.Id)
                 {
                     // The break is required because removing from Children while the foreach is
                     // still running would throw on the next iteration.
-                    pnlSending.Children.Remove(sss);
+                    pnlSending.Children.Remove(row);
                     break;
                 }
             }
-            foreach (ActiveReceiveSetting sss in pnlReceiving.Children)
+            foreach (ActiveReceiveSetting row in pnlReceiving.Children)
             {
-                if (sss.Settings.Id == setting.Id)
+                if (row.Settings.Id == setting.Id)
                 {
-                    pnlReceiving.Children.Remove(sss);
+                    pnlReceiving.Children.Remove(row);
                     break;
                 }
             }
