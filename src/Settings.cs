@@ -109,7 +109,7 @@ namespace FileExchangeService2015
         /// <returns>Setting value, or the default value if not found</returns>
         public static string GetSetting(string Token, string DefaultValue) {
             string s = GetSetting(Token);               // Get the setting
-            // res is never null here, so the null test has no effect; the default also replaces a
+            // s is never null here, so the null test has no effect; the default also replaces a
             // stored empty value.
             if(s == "" || s == null) return DefaultValue; // If the setting is invalid - return the default value
             else return s;                              // Return the setting
@@ -123,8 +123,8 @@ namespace FileExchangeService2015
         /// <param name="SaveNow">True to save now</param>
         public static void AddSettingArray(string Token, string Value, char Sep, bool SaveNow) {
             System.Collections.Generic.List<string> Items;  // Items holder
-            // When the setting is missing this list starts as [""]; the empty item is kept, so
-            // adding "x" stores ",x" with ',' as the separator.
+            // When the setting is missing this list starts as [""]; the empty item adds nothing
+            // to the joined text, so adding "x" stores "x".
             Items = GetArraySetting(Token, Sep).ToList(); // Get array setting and convert to list
             // Duplicates are not added; the comparison is ordinal and case-sensitive.
             if(!Items.Contains(Value)) Items.Add(Value);// If the item does not exist, add it
