@@ -304,7 +304,7 @@ namespace FileExchangeService2015
                                     System.IO.File.SetLastWriteTime(LocalFile.FullName, DateStamp);
                                     System.IO.File.SetCreationTime(LocalFile.FullName, DateStamp);
                                 }
-                                catch (Exception ex)
+                                catch (Exception)
                                 {
                                     #region File is locked.
 
@@ -418,7 +418,7 @@ namespace FileExchangeService2015
                             KillApplication(UpdateToolLocation);
                             UpdateToolLocation.Delete(); //Delete current update it if it should run
                         }
-                        catch (Exception e)
+                        catch (Exception)
                         {
                         }
                     }
